@@ -248,3 +248,407 @@ public enum ItemsChoiceType {
     /// <remarks/>
     receptionProviders,
 }
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class InvoicesDoc {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("invoice")]
+    public AadeBookInvoiceType[] invoice { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class AadeBookInvoiceType {
+    
+    /// <remarks/>
+    public PartyType issuer { get; set; }
+    
+    /// <remarks/>
+    public PartyType counterpart { get; set; }
+    
+    /// <remarks/>
+    public InvoiceHeaderType invoiceHeader { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlArrayItemAttribute("paymentMethodDetails", IsNullable=false)]
+    public PaymentMethodDetailType[] paymentMethods { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("invoiceDetails")]
+    public InvoiceRowType[] invoiceDetails { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlArrayItemAttribute("taxes", IsNullable=false)]
+    public TaxTotalsType[] taxesTotals { get; set; }
+    
+    /// <remarks/>
+    public InvoiceSummaryType invoiceSummary { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class PartyType {
+    
+    /// <remarks/>
+    public string vatNumber { get; set; }
+    
+    /// <remarks/>
+    public CountryType country { get; set; }
+    
+    /// <remarks/>
+    public int branch { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public enum CountryType {
+    
+    /// <remarks/>
+    GR,
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class InvoiceHeaderType {
+    
+    /// <remarks/>
+    public string series { get; set; }
+    
+    /// <remarks/>
+    public string aa { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute(DataType="date")]
+    public System.DateTime issueDate { get; set; }
+    
+    /// <remarks/>
+    public InvoiceType invoiceType { get; set; }
+    
+    /// <remarks/>
+    public CurrencyType currency { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    public bool currencySpecified { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public enum CurrencyType {
+    
+    /// <remarks/>
+    EUR,
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class PaymentMethodDetailType {
+    
+    /// <remarks/>
+    public int type { get; set; }
+    
+    /// <remarks/>
+    public decimal amount { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class InvoiceRowType {
+    
+    /// <remarks/>
+    public int lineNumber { get; set; }
+    
+    /// <remarks/>
+    public decimal netValue { get; set; }
+    
+    /// <remarks/>
+    public int vatCategory { get; set; }
+    
+    /// <remarks/>
+    public decimal vatAmount { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("incomeClassification")]
+    public IncomeClassificationType[] incomeClassification { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class TaxTotalsType {
+    
+    /// <remarks/>
+    public int taxType { get; set; }
+    
+    /// <remarks/>
+    public decimal taxAmount { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+public partial class InvoiceSummaryType {
+    
+    /// <remarks/>
+    public decimal totalNetValue { get; set; }
+    
+    /// <remarks/>
+    public decimal totalVatAmount { get; set; }
+    
+    /// <remarks/>
+    public decimal totalGrossValue { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("incomeClassification")]
+    public IncomeClassificationType[] incomeClassification { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+public partial class IncomeClassificationType {
+    
+    /// <remarks/>
+    public IncomeClassificationValueType classificationType { get; set; }
+    
+    /// <remarks/>
+    public IncomeClassificationCategoryType classificationCategory { get; set; }
+    
+    /// <remarks/>
+    public decimal amount { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+public enum IncomeClassificationValueType {
+    
+    /// <remarks/>
+    E3_561_003,
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+public enum IncomeClassificationCategoryType {
+    
+    /// <remarks/>
+    category1_1,
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0", IsNullable=false)]
+public partial class IncomeClassificationsDoc {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("incomeInvoiceClassification")]
+    public InvoiceIncomeClassificationType[] incomeInvoiceClassification { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+public partial class InvoiceIncomeClassificationType {
+    
+    /// <remarks/>
+    public long invoiceMark { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("invoicesIncomeClassificationDetails")]
+    public InvoicesIncomeClassificationDetailType[] invoicesIncomeClassificationDetails { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/incomeClassificaton/v1.0")]
+public partial class InvoicesIncomeClassificationDetailType {
+    
+    /// <remarks/>
+    public int lineNumber { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("incomeClassificationDetailData")]
+    public IncomeClassificationType[] incomeClassificationDetailData { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="https://www.aade.gr/myDATA/expensesClassificaton/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="https://www.aade.gr/myDATA/expensesClassificaton/v1.0", IsNullable=false)]
+public partial class ExpensesClassificationsDoc {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("expensesInvoiceClassification")]
+    public InvoiceExpensesClassificationType[] expensesInvoiceClassification { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/expensesClassificaton/v1.0")]
+public partial class InvoiceExpensesClassificationType {
+    
+    /// <remarks/>
+    public long invoiceMark { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("invoicesExpensesClassificationDetails")]
+    public InvoicesExpensesClassificationDetailType[] invoicesExpensesClassificationDetails { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/expensesClassificaton/v1.0")]
+public partial class InvoicesExpensesClassificationDetailType {
+    
+    /// <remarks/>
+    public int lineNumber { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("expensesClassificationDetailData")]
+    public ExpensesClassificationType[] expensesClassificationDetailData { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/expensesClassificaton/v1.0")]
+public partial class ExpensesClassificationType {
+    
+    /// <remarks/>
+    public string classificationType { get; set; }
+    
+    /// <remarks/>
+    public string classificationCategory { get; set; }
+    
+    /// <remarks/>
+    public decimal amount { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="https://www.aade.gr/myDATA/paymentMethod/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="https://www.aade.gr/myDATA/paymentMethod/v1.0", IsNullable=false)]
+public partial class PaymentMethodsDoc {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("paymentMethods")]
+    public PaymentMethodInvoiceType[] paymentMethods { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="https://www.aade.gr/myDATA/paymentMethod/v1.0")]
+public partial class PaymentMethodInvoiceType {
+    
+    /// <remarks/>
+    public long invoiceMark { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("paymentMethodDetails")]
+    public PaymentMethodDetailType[] paymentMethodDetails { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="")]
+[System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
+public partial class ResponseDoc {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("response")]
+    public ResponseType[] response { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="")]
+public partial class ResponseType {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("classificationMark", typeof(long))]
+    [System.Xml.Serialization.XmlElementAttribute("invoiceMark", typeof(long))]
+    [System.Xml.Serialization.XmlElementAttribute("qrUrl", typeof(string))]
+    [System.Xml.Serialization.XmlChoiceIdentifierAttribute("ItemsElementName")]
+    public object[] Items { get; set; }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("ItemsElementName")]
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    public ItemsChoiceType[] ItemsElementName { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class RequestedDoc {
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class RequestedProviderDoc {
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class ReceiverInfoDoc {
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute("RequestedVatInfo", Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class RequestedVatInfoType {
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.aade.gr/myDATA/invoice/v1.0")]
+[System.Xml.Serialization.XmlRootAttribute("RequestedE3Info", Namespace="http://www.aade.gr/myDATA/invoice/v1.0", IsNullable=false)]
+public partial class RequestedE3InfoType {
+}

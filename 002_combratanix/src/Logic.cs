@@ -353,8 +353,8 @@ namespace com.bratanix
                 string xml = ((string) dataRow["XMLTOSEND"]).Trim();
                 int rectype = (int) dataRow["RECTYPE"];
                 // ReSharper disable once MergeConditionalExpression
-                xml = rectype == (int) MyDATA.Method.SendInvoices || rectype == (int) MyDATA.Method.SendIncome ||
-                      rectype == (int) MyDATA.Method.SendExpenses || rectype == (int) MyDATA.Method.SendReceiverDocs
+                xml = rectype == (int) MyDATA.Method.SendInvoices || rectype == (int) MyDATA.Method.SendIncomeClassification ||
+                      rectype == (int) MyDATA.Method.SendExpensesClassification || rectype == (int) MyDATA.Method.ProviderSendInvoices
                           ? PreprocessXml(xml)
                           : xml;
                 object data = null;
@@ -364,20 +364,20 @@ namespace com.bratanix
                 if (rectype.In(new[]
                 {
                     (int) MyDATA.Method.SendInvoices,
-                    (int) MyDATA.Method.SendIncome,
-                    (int) MyDATA.Method.SendExpenses,
-                    (int) MyDATA.Method.SendPayments,
-                    (int) MyDATA.Method.SendReceiverDocs,
-                    (int) MyDATA.Method.SendTransmissionFailure,
-                    (int) MyDATA.Method.SendPaymentMethods,
-                    (int) MyDATA.Method.SendMovement
+                    (int) MyDATA.Method.SendIncomeClassification,
+                    (int) MyDATA.Method.SendExpensesClassification,
+                    (int) MyDATA.Method.CancelInvoice,
+                    (int) MyDATA.Method.ProviderSendInvoices,
+                    (int) MyDATA.Method.SendUnsignedInvoices,
+                    (int) MyDATA.Method.SendPaymentsMethod,
+                    (int) MyDATA.Method.CancelDeliveryNote
                 }))
                 {
                     MyDATA.Return<ResponseDoc> resp = await MyData.SendAsync(method,
                                                                              rectype == (int) MyDATA
-                                                                                 .Method.SendPayments ||
+                                                                                 .Method.CancelInvoice ||
                                                                              rectype == (int) MyDATA
-                                                                                 .Method.SendMovement
+                                                                                 .Method.CancelDeliveryNote
                                                                                  ? xml
                                                                                  : data);
                     dataRow["XMLSENT"] = resp.XmlSent;
@@ -385,12 +385,12 @@ namespace com.bratanix
                 }
                 else if (rectype.In(new[]
                 {
+                    (int) MyDATA.Method.RequestDocs,
                     (int) MyDATA.Method.RequestTransmittedDocs,
-                    (int) MyDATA.Method.OmittedRequestTransmittedDocs,
+                    (int) MyDATA.Method.ProviderRequestTransmittedDocs,
+                    (int) MyDATA.Method.RequestReceiverInfo,
                     (int) MyDATA.Method.RequestMyIncome,
-                    (int) MyDATA.Method.RequestTransmissionFailure,
-                    (int) MyDATA.Method.RequestVatFromMark,
-                    (int) MyDATA.Method.RequestE3FromMark,
+                    (int) MyDATA.Method.RequestMyExpenses,
                     (int) MyDATA.Method.RequestVatInfo,
                     (int) MyDATA.Method.RequestE3Info
                 }))
@@ -399,21 +399,21 @@ namespace com.bratanix
                     MyDATA.ReqParams reqParams = new MyDATA.ReqParams(rectype, xml);
                     switch (rectype)
                     {
+                    case (int) MyDATA.Method.RequestDocs:
                     case (int) MyDATA.Method.RequestTransmittedDocs:
-                    case (int) MyDATA.Method.OmittedRequestTransmittedDocs:
                         ProcessResponse(await MyData.ReqAsync<RequestedDoc>(method, reqParams), ref retval, ref o,
                                         ref mark, ref qrUrl, ref retdata, method);
                         break;
-                    case (int) MyDATA.Method.RequestMyIncome:
+                    case (int) MyDATA.Method.ProviderRequestTransmittedDocs:
                         ProcessResponse(await MyData.ReqAsync<RequestedProviderDoc>(method, reqParams), ref retval,
                                         ref o, ref mark, ref qrUrl, ref retdata, method);
                         break;
-                    case (int) MyDATA.Method.RequestTransmissionFailure:
+                    case (int) MyDATA.Method.RequestReceiverInfo:
                         ProcessResponse(await MyData.ReqAsync<ReceiverInfoDoc>(method, reqParams), ref retval, ref o,
                                         ref mark, ref qrUrl, ref retdata, method);
                         break;
-                    case (int) MyDATA.Method.RequestVatFromMark:
-                    case (int) MyDATA.Method.RequestE3FromMark:
+                    case (int) MyDATA.Method.RequestMyIncome:
+                    case (int) MyDATA.Method.RequestMyExpenses:
                         ProcessResponse(await MyData.ReqAsync<string>(method, reqParams), ref retval, ref o, ref mark,
                                         ref qrUrl, ref retdata, method);
                         break;
@@ -542,57 +542,57 @@ namespace com.bratanix
                 doc = Xml.XmlToObject<InvoicesDoc>(xml);
                 method = MyDATA.Method.SendInvoices;
                 break;
-            case (int) MyDATA.Method.SendIncome:
+            case (int) MyDATA.Method.SendIncomeClassification:
                 doc = Xml.XmlToObject<IncomeClassificationsDoc>(xml);
-                method = MyDATA.Method.SendIncome;
+                method = MyDATA.Method.SendIncomeClassification;
                 break;
-            case (int) MyDATA.Method.SendExpenses:
+            case (int) MyDATA.Method.SendExpensesClassification:
                 doc = Xml.XmlToObject<ExpensesClassificationsDoc>(xml);
-                method = MyDATA.Method.SendExpenses;
+                method = MyDATA.Method.SendExpensesClassification;
+                break;
+            case (int) MyDATA.Method.RequestDocs:
+                method = MyDATA.Method.RequestDocs;
+                doc = null;
                 break;
             case (int) MyDATA.Method.RequestTransmittedDocs:
                 method = MyDATA.Method.RequestTransmittedDocs;
                 doc = null;
                 break;
-            case (int) MyDATA.Method.OmittedRequestTransmittedDocs:
-                method = MyDATA.Method.OmittedRequestTransmittedDocs;
+            case (int) MyDATA.Method.CancelInvoice:
+                method = MyDATA.Method.CancelInvoice;
                 doc = null;
                 break;
-            case (int) MyDATA.Method.SendPayments:
-                method = MyDATA.Method.SendPayments;
-                doc = null;
-                break;
-            case (int) MyDATA.Method.SendReceiverDocs:
+            case (int) MyDATA.Method.ProviderSendInvoices:
                 doc = Xml.XmlToObject<InvoicesDoc>(xml);
-                method = MyDATA.Method.SendReceiverDocs;
+                method = MyDATA.Method.ProviderSendInvoices;
+                break;
+            case (int) MyDATA.Method.ProviderRequestTransmittedDocs:
+                method = MyDATA.Method.ProviderRequestTransmittedDocs;
+                doc = null;
+                break;
+            case (int) MyDATA.Method.RequestReceiverInfo:
+                method = MyDATA.Method.RequestReceiverInfo;
+                doc = null;
                 break;
             case (int) MyDATA.Method.RequestMyIncome:
                 method = MyDATA.Method.RequestMyIncome;
                 doc = null;
                 break;
-            case (int) MyDATA.Method.RequestTransmissionFailure:
-                method = MyDATA.Method.RequestTransmissionFailure;
+            case (int) MyDATA.Method.RequestMyExpenses:
+                method = MyDATA.Method.RequestMyExpenses;
                 doc = null;
                 break;
-            case (int) MyDATA.Method.RequestVatFromMark:
-                method = MyDATA.Method.RequestVatFromMark;
-                doc = null;
-                break;
-            case (int) MyDATA.Method.RequestE3FromMark:
-                method = MyDATA.Method.RequestE3FromMark;
-                doc = null;
-                break;
-            case (int) MyDATA.Method.SendTransmissionFailure:
+            case (int) MyDATA.Method.SendUnsignedInvoices:
                 doc = Xml.XmlToObject<InvoicesDoc>(xml);
-                method = MyDATA.Method.SendTransmissionFailure;
+                method = MyDATA.Method.SendUnsignedInvoices;
                 break;
-            case (int) MyDATA.Method.SendMovement:
-                method = MyDATA.Method.SendMovement;
+            case (int) MyDATA.Method.CancelDeliveryNote:
+                method = MyDATA.Method.CancelDeliveryNote;
                 doc = null;
                 break;
-            case (int) MyDATA.Method.SendPaymentMethods:
+            case (int) MyDATA.Method.SendPaymentsMethod:
                 doc = Xml.XmlToObject<PaymentMethodsDoc>(xml);
-                method = MyDATA.Method.SendPaymentMethods;
+                method = MyDATA.Method.SendPaymentsMethod;
                 break;
             case (int) MyDATA.Method.RequestVatInfo:
                 method = MyDATA.Method.RequestVatInfo;
@@ -718,7 +718,7 @@ namespace com.bratanix
                         UrlCode = (int) reader["MYDATADEV"];
                     if (!reader.IsDBNull(reader.GetOrdinal("PROXYURL")))
                     {
-                        ProxyUrl = ((string) reader["PROXYPORT"]).Trim();
+                        ProxyUrl = ((string) reader["PROXYURL"]).Trim();
                         if (!ProxyUrl.EndsWith("/"))
                             ProxyUrl += "/";
                     }
@@ -775,10 +775,10 @@ namespace com.bratanix
                     switch (response.ItemsElementName[i])
                     {
                     case ItemsChoiceType.invoiceMark:
-                        if (m != MyDATA.Method.SendPayments) continue;
+                        if (m != MyDATA.Method.SendInvoices) continue;
                         break;
                     case ItemsChoiceType.classificationMark:
-                        if (m == MyDATA.Method.SendPayments) continue;
+                        if (m == MyDATA.Method.SendInvoices) continue;
                         break;
                     case ItemsChoiceType.qrUrl:
                         rr.Urls[response_idx] = response.Items[i].ToString();

@@ -95,12 +95,12 @@ namespace com.bratanix {
 		
 		public async Task<Return<ResponseDoc>> SendAsync<T>(Method m, T doc) {
 			// Only these method and document type pairs are accepted. Anything else throws before
-			// any request is built. CancelInvoice takes a string
+			// any request is built. CancelInvoice and CancelDeliveryNote take a string
 			// "mark;entityVatNumber;postPerInvoice".
 			if (!(((m == Method.SendInvoices || m == Method.ProviderSendInvoices || m == Method.SendUnsignedInvoices) && doc is InvoicesDoc)
 				|| (m == Method.SendIncomeClassification && doc is IncomeClassificationsDoc)
 				|| (m == Method.SendExpensesClassification && doc is ExpensesClassificationsDoc)
-				|| (m == Method.CancelInvoice && doc is string)
+				|| ((m == Method.CancelInvoice || m == Method.CancelDeliveryNote) && doc is string)
 				|| (m == Method.SendPaymentsMethod && doc is PaymentMethodsDoc)))
 				throw new InvalidOperationException();
 
@@ -113,12 +113,13 @@ namespace com.bratanix {
 				try {
 					// A cancellation sends an empty body, because its data travels in the query
 					// string.
-					ret.XmlSent = m == Method.CancelInvoice ? string.Empty : ObjectToXml(doc);
+					bool cancel = m == Method.CancelInvoice || m == Method.CancelDeliveryNote;
+					ret.XmlSent = cancel ? string.Empty : Xml.ObjectToXml(doc);
 					Log?.WriteEntry($"Final XML constructed. Ready to send");
 					
 					byte[] bytes = Encoding.UTF8.GetBytes(ret.XmlSent);
 					using ByteArrayContent content = new(bytes);
-					content.Headers.ContentType = m == Method.CancelInvoice ? TXTMIMETYPE : XMLMIMETYPE;
+					content.Headers.ContentType = cancel ? TXTMIMETYPE : XMLMIMETYPE;
 					using HttpResponseMessage response = await client.PostAsync(uri, content);
 
 					// The sent XML is passed along, so the new Return still carries it.
@@ -156,7 +157,7 @@ namespace com.bratanix {
 			try {
 				NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
 				uri = PrepareUriBasic(m, queryString);
-				if (m == Method.CancelInvoice) {
+				if (m == Method.CancelInvoice || m == Method.CancelDeliveryNote) {
 					string[] ss = new string[] { "mark", "entityVatNumber", "postPerInvoice" };
 					// Missing trailing parts are skipped and blank parts are dropped. For example,
 					// "123;;true" gives mark=123 and postPerInvoice=true.
@@ -346,22 +347,6 @@ namespace com.bratanix {
 					AddNameValue(queryString, pair.Key, pair.Value);
 		}
 
-		private static string ObjectToXml(object o) {
-			using StringWriterWithEncoding stringwriter = new(Encoding.UTF8);
-			XmlWriterSettings xws = new () {
-				OmitXmlDeclaration = false,
-				Indent = true,
-				Encoding = Encoding.UTF8
-			};
-			XmlSerializerNamespaces namespaces = new();
-			namespaces.Add("N1", "https://www.aade.gr/myDATA/incomeClassificaton/v1.0");
-			namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
-			using XmlWriter writer = XmlWriter.Create(stringwriter, xws);
-			XmlSerializer serializer = new(o.GetType());
-			serializer.Serialize(writer, o, namespaces);
-			return stringwriter.ToString();
-		}
-		
 		private static readonly MediaTypeHeaderValue XMLMIMETYPE = new("application/xml");
 		private static readonly MediaTypeHeaderValue TXTMIMETYPE = new("text/plain");
 
