@@ -17,7 +17,7 @@ public class MyDataTests : IClassFixture<MyDataStub>
         new MyDATA(user, key, 30, ByProxy: true, Dev: true, ProxyUrl: $"http://127.0.0.1:{stub.Port}/");
 
     private static object Item(ResponseType response, ItemsChoiceType name) =>
-        response.ItemsElementName == null ? null : response.Items[Array.IndexOf(response.ItemsElementName, name)];
+        response.Items.Where((item, i) => response.ItemsElementName[i] == name).SingleOrDefault();
 
     private async Task<long> SendValidInvoice(MyDATA client)
     {

@@ -601,8 +601,12 @@ public partial class ResponseDoc {
 public partial class ResponseType {
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("cancellationMark", typeof(long))]
     [System.Xml.Serialization.XmlElementAttribute("classificationMark", typeof(long))]
+    [System.Xml.Serialization.XmlElementAttribute("errors", typeof(ResponseTypeErrors))]
     [System.Xml.Serialization.XmlElementAttribute("invoiceMark", typeof(long))]
+    [System.Xml.Serialization.XmlElementAttribute("invoiceUid", typeof(string))]
+    [System.Xml.Serialization.XmlElementAttribute("paymentMethodMark", typeof(long))]
     [System.Xml.Serialization.XmlElementAttribute("qrUrl", typeof(string))]
     [System.Xml.Serialization.XmlChoiceIdentifierAttribute("ItemsElementName")]
     public object[] Items { get; set; }
@@ -611,6 +615,29 @@ public partial class ResponseType {
     [System.Xml.Serialization.XmlElementAttribute("ItemsElementName")]
     [System.Xml.Serialization.XmlIgnoreAttribute()]
     public ItemsChoiceType[] ItemsElementName { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+public partial class ResponseTypeErrors {
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("error")]
+    public ErrorType[] error { get; set; }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+public partial class ErrorType {
+    
+    /// <remarks/>
+    public string message { get; set; }
+    
+    /// <remarks/>
+    public int code { get; set; }
 }
 
 /// <remarks/>
