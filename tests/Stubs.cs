@@ -18,7 +18,7 @@ public class StubProcess : IDisposable
     public StubProcess(string script)
     {
         process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Root, "stubs", script)}\" {Port} \"{Data}\"")
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            { UseShellExecute = false });
         for (int i = 0; i < 100; i++)
         {
             try
@@ -31,7 +31,7 @@ public class StubProcess : IDisposable
                 Thread.Sleep(100);
             }
         }
-        throw new Exception($"{script} did not start: {process.StandardError.ReadToEnd()}");
+        throw new Exception($"{script} did not start on port {Port}");
     }
 
     public static int FreePort()
