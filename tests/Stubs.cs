@@ -18,7 +18,9 @@ public class StubProcess : IDisposable
     public StubProcess(string script)
     {
         process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Root, "stubs", script)}\" {Port} \"{Data}\"")
-            { UseShellExecute = false });
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
         for (int i = 0; i < 100; i++)
         {
             try
