@@ -213,15 +213,23 @@ def receiver_info(db, user, query):
 def info(root, entry, own, e3=False):
     def handler(db, user, query):
         start, end = (datetime.strptime(query[k], "%d/%m/%Y").date() for k in ("dateFrom", "dateTo"))
-        rows = []
+        per_day = query.get("GroupedPerDay", "").lower() == "true"
+        rows, days = [], {}
         for i in db["invoices"]:
             if (i["user"] == user) != own or not start <= datetime.strptime(i["issueDate"], "%Y-%m-%d").date() <= end:
+                continue
+            if per_day:  # one row a day, with the day's sums and no marks
+                day = days.setdefault(i["issueDate"], [Decimal(0), Decimal(0)])
+                day[0] += num(i["net"])
+                day[1] += num(i["vat"])
                 continue
             extra = "".join("<incomeClassification><classificationType>%s</classificationType><classificationCategory>"
                             "%s</classificationCategory><amount>%s</amount></incomeClassification>"
                             % tuple(escape(c[k]) for k in ("type", "category", "amount")) for c in i["income"]) if e3 else ""
             rows.append("<%s><mark>%s</mark><issueDate>%s</issueDate><netValue>%s</netValue><vatAmount>%s</vatAmount>"
                         "%s</%s>" % (entry, i["mark"], i["issueDate"], i["net"], i["vat"], extra, entry))
+        rows += ["<%s><issueDate>%s</issueDate><netValue>%s</netValue><vatAmount>%s</vatAmount></%s>"
+                 % (entry, d, net, vat, entry) for d, (net, vat) in sorted(days.items())]
         return "<%s xmlns=\"%s\">%s</%s>" % (root, INV, "".join(rows), root)
     return handler
 
@@ -251,6 +259,7 @@ class Handler(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header("Content-Type", mime + "; charset=utf-8")
         self.send_header("Content-Length", str(len(data)))
+        self.send_header("Connection", "close")  # HTTP/1.0: no reuse of a connection this server closes
         self.end_headers()
         self.wfile.write(data)
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using com.bratanix;
@@ -124,6 +125,24 @@ public class MyDataTests : IClassFixture<MyDataStub>
             new MyDATA.ReqParams(8, $"123456789;{mark - 1}"));
         Assert.True(provider.Success, provider.Message);
         Assert.Contains($"<invoiceProviderMark>{mark}</invoiceProviderMark>", provider.Message);
+
+        // Straight to the test site, the provider calls go under myDATAProvider. A closed local
+        // proxy keeps the call on this machine; the URI is read from the log.
+        string folder = Path.Combine(stub.Data, "log");
+        string proxy = Environment.GetEnvironmentVariable("https_proxy");
+        Environment.SetEnvironmentVariable("https_proxy", $"http://127.0.0.1:{StubProcess.FreePort()}/");
+        try
+        {
+            var direct = new MyDATA("user", "key", 30, Dev: true, Log: new LogInstance(folder, "test", "log", "txt", false));
+            Assert.False((await direct.ReqAsync<RequestedProviderDoc>(MyDATA.Method.ProviderRequestTransmittedDocs,
+                new MyDATA.ReqParams(8, "123456789"))).Success);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("https_proxy", proxy);
+        }
+        Assert.Contains("URI: https://mydataapidev.aade.gr/myDATAProvider/RequestTransmittedDocs?issuervat=123456789",
+            File.ReadAllText(Path.Combine(folder, "log.txt")));
     }
 
     [Fact]
@@ -136,6 +155,11 @@ public class MyDataTests : IClassFixture<MyDataStub>
         Assert.True(e3.Success, e3.Message);
         Assert.Contains($"<mark>{mark}</mark>", e3.Message);
         Assert.Contains("E3_561_003", e3.Message);
+
+        var vat = await client.ReqAsync<RequestedVatInfoType>(MyDATA.Method.RequestVatInfo, new MyDATA.ReqParams(12, "17/08/2020;17/08/2020;;true"));
+        Assert.True(vat.Success, vat.Message);
+        Assert.Contains("<issueDate>2020-08-17</issueDate>", vat.Message);
+        Assert.DoesNotContain("<mark>", vat.Message);
 
         var receiver = await client.ReqAsync<ReceiverInfoDoc>(MyDATA.Method.RequestReceiverInfo, new MyDATA.ReqParams(9, "987654321"));
         Assert.True(receiver.Success, receiver.Message);

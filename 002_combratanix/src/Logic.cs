@@ -667,8 +667,9 @@ namespace com.bratanix
                 // ReSharper disable once PossibleNullReferenceException
                 transaction.Commit();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.WriteEntry("Records not merged due to exception: " + ex.Message, EventLogEntryType.Error);
                 try
                 {
                     if (transaction != null) transaction.Rollback();
@@ -724,8 +725,10 @@ namespace com.bratanix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.WriteEntry("Could not read the agent's settings due to exception: " + ex.Message,
+                               EventLogEntryType.Error);
             }
             finally
             {

@@ -57,6 +57,7 @@ namespace com.bratanix
                 }
                 else
                 {
+                    Native.ShowWindow(Native.GetConsoleWindow(), Native.SW_SHOW);
                     Console.WriteLine("Arguments AGENTID and either RID or " +
                                       "combination of ISREADY and SUBMISSION are mandatory");
                 }
@@ -114,7 +115,7 @@ namespace com.bratanix
             {
                 // Switch names are matched case-insensitively because the whole argument is
                 // uppercased; unknown switches are silently ignored.
-                string shrarg = arg.Trim().ToUpper();
+                string shrarg = arg.Trim().ToUpperInvariant();
 
                 switch (shrarg)
                 {

@@ -84,7 +84,7 @@ namespace com.bratanix {
 				// production they share the plain endpoints, because MethodCallName maps them to
 				// the same names.
 				if (Dev && (m == Method.ProviderRequestTransmittedDocs || m == Method.ProviderSendInvoices)) {
-					basicUrl = BaseURL + "/myDATAProvider/" + MethodCallName(m);
+					basicUrl = BaseURL + "myDATAProvider/" + MethodCallName(m);
 				} else {
 					basicUrl = BaseURL + MethodCallName(m);
 				}
@@ -334,6 +334,7 @@ namespace com.bratanix {
 				{ "dateFrom", rp.DateFrom },
 				{ "dateTo", rp.DateTo },
 				{ "entityVatNumber", rp.EntityVatNumber },
+				{ "GroupedPerDay", rp.GroupedPerDay },
 				{ "receiverVatNumber", rp.ReceiverVatNumber },
 				{ "counterVatNumber", rp.CounterVatNumber },
 				{ "invType", rp.InvType },
