@@ -4,7 +4,7 @@
 It serves what Mono's System.Data.SqlClient sends for the spooler and its SqlCommandBuilder, and
 no more: PRELOGIN (no encryption), LOGIN7, SQL batches of one statement, the builder's schema
 query, sp_executesql with int, nvarchar and datetime parameters, and transactions. The data is
-kept in DATA/sqlserver.db; a new file gets the tables of 002_combratanix/sql/MyData.sql, with
+kept in DATA/sqlserver.db; a new file gets the tables of MyDataSpooler/sql/MyData.sql, with
 IDENTITY, NVARCHAR(MAX) and DATETIME mapped for SQLite.
 
 Usage: sqlserver.py [PORT [DATA]]   (else SQLSERVER_PORT, default 1433; STUBS_DATA, default stubs/data)
@@ -21,7 +21,7 @@ HERE = os.path.dirname(os.path.abspath(__file__))
 PORT = int(sys.argv[1] if len(sys.argv) > 1 else os.environ.get("SQLSERVER_PORT", "1433"))
 DATA = sys.argv[2] if len(sys.argv) > 2 else os.environ.get("STUBS_DATA", os.path.join(HERE, "data"))
 DB = os.path.join(DATA, "sqlserver.db")
-SCHEMA = os.path.join(HERE, "..", "002_combratanix", "sql", "MyData.sql")
+SCHEMA = os.path.join(HERE, "..", "MyDataSpooler", "sql", "MyData.sql")
 
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])  # Latin1_General_CI_AS
 EPOCH = datetime(1900, 1, 1)
