@@ -21,16 +21,13 @@ namespace com.bratanix
 
         private static SqlConnection _connection = null;
 
-        // TLS 1.3 has no named member in this framework version
-        private const SecurityProtocolType Tls13Protocol = (SecurityProtocolType) 12288;
-
         private static readonly SecurityProtocolType[] Protocols =
         {
             SecurityProtocolType.Ssl3,
             SecurityProtocolType.Tls,
             SecurityProtocolType.Tls11,
             SecurityProtocolType.Tls12,
-            Tls13Protocol
+            SecurityProtocolType.Tls13
         };
 
         // ReSharper disable once InconsistentNaming
@@ -332,7 +329,7 @@ namespace com.bratanix
                 rid = (int) dataRow["RID"];
                 int rectype = (int) dataRow["RECTYPE"];
                 if (prm.rids.Count > 0 && !rid.In(prm.rids)) return;
-                if (rectype < 1 || rectype > 16) return;
+                if (rectype < 1 || rectype > MyDATA.MAX_METHOD) return;
                 if (prm.rids.Count == 0)
                 {
                     if (prm.rectype != 0 && rectype != prm.rectype) return;

@@ -268,9 +268,10 @@ namespace com.bratanix {
 			 * 	0: dateFrom, 1: dateTo, 2: entityVatNumber, 3: groupedPerDay, 4: nextPartitionKey, 5: nextRowKey 
 			 */
 			public ReqParams(int rtype, string input) : this() {
-				// The rtype values are the numbers of the Method members. For example, 4 is
-				// RequestDocs, 9 is RequestReceiverInfo and 15 is RequestE3Info.
-				if (!rtype.In(4, 5, 8, 9, 10, 11, 12, 15))
+				// The rtype values are the numbers of the Method members.
+				if (!rtype.In((int)Method.RequestDocs, (int)Method.RequestTransmittedDocs, (int)Method.ProviderRequestTransmittedDocs,
+						(int)Method.RequestReceiverInfo, (int)Method.RequestMyIncome, (int)Method.RequestMyExpenses,
+						(int)Method.RequestVatInfo, (int)Method.RequestE3Info))
 					throw new ArgumentException("Unsupported rtype");
 			
 				this.rtype = rtype;
@@ -279,8 +280,8 @@ namespace com.bratanix {
 				string[] p = input.Split(';');
 				int i = 0;
 				switch (rtype) {
-					case 4:
-					case 5:
+					case (int)Method.RequestDocs:
+					case (int)Method.RequestTransmittedDocs:
 						Mark = p.Length > 0 ? p[0] : null;
 						EntityVatNumber = p.Length > 1 ? p[1] : null;
 						DateFrom = p.Length > 2 ? p[2] : null;
@@ -290,17 +291,17 @@ namespace com.bratanix {
 						MaxMark = p.Length > 6 ? p[6] : null;
 						i = 7;
 						break;
-					case 8:
+					case (int)Method.ProviderRequestTransmittedDocs:
 						IssuerVat = p.Length > 0 ? p[0] : null;
 						Mark = p.Length > 1 ? p[1] : null;
 						i = 2;
 						break;
-					case 9:
+					case (int)Method.RequestReceiverInfo:
 						VatNumber = p.Length > 0 ? p[0] : null;
 						i = 1;
 						break;
-					case 10:
-					case 11:
+					case (int)Method.RequestMyIncome:
+					case (int)Method.RequestMyExpenses:
 						DateFrom = p.Length > 0 ? p[0] : null;
 						DateTo = p.Length > 1 ? p[1] : null;
 						CounterVatNumber = p.Length > 2 ? p[2] : null;
@@ -308,8 +309,8 @@ namespace com.bratanix {
 						InvType = p.Length > 4 ? p[4] : null;
 						i = 5;
 						break;
-					case 12:
-					case 15:
+					case (int)Method.RequestVatInfo:
+					case (int)Method.RequestE3Info:
 						DateFrom = p.Length > 0 ? p[0] : null;
 						DateTo = p.Length > 1 ? p[1] : null;
 						EntityVatNumber = p.Length > 2 ? p[2] : null;
