@@ -10,7 +10,7 @@ namespace com.bratanix
         /// The log instance, writing to a folder under <see cref="Environment.SpecialFolder.CommonApplicationData"/>
         /// </summary>
         public static LogInstance Instance { get; } = new LogInstance(
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obladex"+@"\" + "MyDATA"),   //CommonApplicationData folder
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Obladex\MyDATA"),   //CommonApplicationData folder
             "com.bratanix.MyData.Log",  //Source field in the log
             "log",     //Log filename
             "txt",     //Extension of the log file

@@ -115,7 +115,7 @@ namespace com.bratanix
 
         private static void InsertDemoRecords(DbDataAdapter da, SqlCommandBuilder cb, DataTable dt, Parameters prm)
         {
-            da.InsertCommand = (DbCommand) cb.GetInsertCommand();
+            da.InsertCommand = cb.GetInsertCommand();
             for (int i = 0; i < 2; i++)
             {
                 string xml = Xml.ObjectToXml(i == 0
@@ -201,10 +201,8 @@ namespace com.bratanix
                 taxesTotals = taxesTotals,
                 invoiceSummary = invoiceSummary
             };
-            InvoicesDoc doc = new InvoicesDoc
+            return new InvoicesDoc
                 { invoice = new[] { aadeBookInvoice } };
-
-            return doc;
         }
 
         public static InvoicesDoc MakeInvalidInvoicesDoc()
@@ -250,10 +248,8 @@ namespace com.bratanix
                 invoiceSummary = summary,
                 issuer = partyType
             };
-            InvoicesDoc doc = new InvoicesDoc
+            return new InvoicesDoc
                 { invoice = new[] { invoice } };
-
-            return doc;
         }
 
         public static async Task DbOperationsAsync(Parameters prm)
@@ -292,7 +288,7 @@ namespace com.bratanix
                 da = new SqlDataAdapter(sql, connection);
                 cb = new SqlCommandBuilder(da);
                 dt = new DataTable();
-                da.UpdateCommand = (SqlCommand) cb.GetUpdateCommand();
+                da.UpdateCommand = cb.GetUpdateCommand();
                 da.Fill(dt);
 
                 if (prm.demo) InsertDemoRecords(da, cb, dt, prm);
@@ -612,8 +608,8 @@ namespace com.bratanix
         {
             if (dt.Rows.Count <= 1) return;
 
-            da.DeleteCommand = (SqlCommand) cb.GetDeleteCommand();
-            da.InsertCommand = (SqlCommand) cb.GetInsertCommand();
+            da.DeleteCommand = cb.GetDeleteCommand();
+            da.InsertCommand = cb.GetInsertCommand();
             SqlTransaction transaction = null;
             InvoicesDoc invoicesDoc = new InvoicesDoc();
             List<AadeBookInvoiceType> invoices = new List<AadeBookInvoiceType>();

@@ -79,10 +79,10 @@ namespace com.bratanix
             string progName = Path.GetFileName(Environment.GetCommandLineArgs()[0]) ?? "<program>";
 
             // Uppercase on Windows
-            var p = (int)Environment.OSVersion.Platform;
-            // Platform is compared as an int so both Unix and MacOSX values count as Unix-like.
-            bool nixbased = (p == (int)PlatformID.MacOSX || p == (int)PlatformID.Unix);
-            if (!nixbased) { progName = progName?.ToUpper(); }
+            var p = Environment.OSVersion.Platform;
+            // Both Unix and MacOSX count as Unix-like.
+            bool nixbased = (p == PlatformID.MacOSX || p == PlatformID.Unix);
+            if (!nixbased) { progName = progName.ToUpper(); }
 
             // Show console window
             Native.ShowWindow(Native.GetConsoleWindow(), Native.SW_SHOW);

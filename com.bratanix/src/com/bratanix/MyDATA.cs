@@ -382,8 +382,7 @@ namespace com.bratanix {
 				throw new Exception($"Exception when reading HTTP response: '{ex.Message}'");
 			}
 
-			Return<T> ret = ProcessResponseCommon<T>(response, ss, successCode, xml);
-			return ret;
+			return ProcessResponseCommon<T>(response, ss, successCode, xml);
 		}
 
 		/// <summary>
