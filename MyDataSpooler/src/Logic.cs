@@ -69,15 +69,15 @@ namespace com.bratanix
             {
                 string conn = item.Trim();
 
-                string[] beg = {"PROVIDER", "SERVER SPN", "ACCESS TOKEN", "AUTHENTICATION"};
-                bool val = false;
-                foreach(string strb in beg)
+                string[] unsupported = {"PROVIDER", "SERVER SPN", "ACCESS TOKEN", "AUTHENTICATION"};
+                bool skip = false;
+                foreach(string key in unsupported)
                 {
-                    if(!conn.ToUpper().StartsWith(strb)) continue;
-                    val = true;
+                    if(!conn.ToUpper().StartsWith(key)) continue;
+                    skip = true;
                     break;
                 }
-                if (val) continue;
+                if (skip) continue;
                 if (sb.Length > 0) sb.Append(";");
                 sb.Append(conn);
             }

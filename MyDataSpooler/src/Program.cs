@@ -115,25 +115,25 @@ namespace com.bratanix
             {
                 // Switch names are matched case-insensitively because the whole argument is
                 // uppercased; unknown switches are silently ignored.
-                string shrarg = arg.Trim().ToUpperInvariant();
+                string upperArg = arg.Trim().ToUpperInvariant();
 
-                switch (shrarg)
+                switch (upperArg)
                 {
-                    case var _ when shrarg.StartsWith(RECTYPE_PRM):
+                    case var _ when upperArg.StartsWith(RECTYPE_PRM):
                         // A failed TryParse writes 0 into the field, so a malformed value resets
                         // it rather than keeping an earlier one.
-                        Int32.TryParse(shrarg.Substring(RECTYPE_PRM.Length), out prm.rectype);
+                        Int32.TryParse(upperArg.Substring(RECTYPE_PRM.Length), out prm.rectype);
                         break;
-                    case var _ when shrarg.StartsWith(AGENTID_PRM):
-                        Int32.TryParse(shrarg.Substring(AGENTID_PRM.Length), out prm.agentid);
+                    case var _ when upperArg.StartsWith(AGENTID_PRM):
+                        Int32.TryParse(upperArg.Substring(AGENTID_PRM.Length), out prm.agentid);
                         break;
-                    case var _ when shrarg.StartsWith(ISREADY_PRM):
-                        Int32.TryParse(shrarg.Substring(ISREADY_PRM.Length), out prm.isready);
+                    case var _ when upperArg.StartsWith(ISREADY_PRM):
+                        Int32.TryParse(upperArg.Substring(ISREADY_PRM.Length), out prm.isready);
                         break;
-                    case var _ when shrarg.StartsWith(SUBMISSION_PRM):
+                    case var _ when upperArg.StartsWith(SUBMISSION_PRM):
                         // On a parse failure the field is already 0, which fails the readiness
                         // check later; continue only skips to the next argument.
-                        if (!Int32.TryParse(shrarg.Substring(SUBMISSION_PRM.Length), out prm.submission))
+                        if (!Int32.TryParse(upperArg.Substring(SUBMISSION_PRM.Length), out prm.submission))
                         {
                             continue;
                         }
@@ -146,9 +146,9 @@ namespace com.bratanix
                             prm.submission = 0; // Invalid submission YYYYMM
                         }
                         break;
-                    case var _ when shrarg.StartsWith(TIMEOUT_PRM):
+                    case var _ when upperArg.StartsWith(TIMEOUT_PRM):
                         int timeout;
-                        if (!Int32.TryParse(shrarg.Substring(TIMEOUT_PRM.Length), out timeout))
+                        if (!Int32.TryParse(upperArg.Substring(TIMEOUT_PRM.Length), out timeout))
                         {
                             continue;
                         }
@@ -157,15 +157,15 @@ namespace com.bratanix
                         // way.
                         prm.timeout = timeout >= 0 ? timeout : -1;
                         break;
-                    case var _ when shrarg.StartsWith(RID_PRM):
+                    case var _ when upperArg.StartsWith(RID_PRM):
                     {
-                        string sarg = shrarg.Substring(RID_PRM.Length);
+                        string sarg = upperArg.Substring(RID_PRM.Length);
 
                         // Empty entries between commas are dropped, so "12,,34" yields 12 and 34;
                         // non-numeric entries are skipped without error.
-                        string[] tids = sarg.Contains(",") ? sarg.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new[] { sarg };
+                        string[] rids = sarg.Contains(",") ? sarg.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new[] { sarg };
 
-                        foreach (string s in tids)
+                        foreach (string s in rids)
                         {
                             if (string.IsNullOrWhiteSpace(s)) // eg /RID="  "
                             {

@@ -158,13 +158,13 @@ namespace com.bratanix {
 				NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
 				uri = PrepareUriBasic(m, queryString);
 				if (m == Method.CancelInvoice || m == Method.CancelDeliveryNote) {
-					string[] ss = new string[] { "mark", "entityVatNumber", "postPerInvoice" };
+					string[] labels = new string[] { "mark", "entityVatNumber", "postPerInvoice" };
 					// Missing trailing parts are skipped and blank parts are dropped. For example,
 					// "123;;true" gives mark=123 and postPerInvoice=true.
-					string[] s = ((doc as string)??string.Empty).Split(';');
-					for (int i = 0; i < ss.Length; i++)
-						if (s.Length > i)
-							AddNameValue(queryString, ss[i], s[i]);
+					string[] parts = ((doc as string)??string.Empty).Split(';');
+					for (int i = 0; i < labels.Length; i++)
+						if (parts.Length > i)
+							AddNameValue(queryString, labels[i], parts[i]);
 				}
 				// The collection from ParseQueryString URL-encodes its values when turned into a
 				// string. An empty collection leaves a trailing "?".
@@ -328,7 +328,7 @@ namespace com.bratanix {
 			
 	
 		private static void AddRequestParameters(NameValueCollection queryString, ReqParams rp) {
-			Dictionary<string, string> ds = new() {
+			Dictionary<string, string> parameters = new() {
 				{ "mark", rp.Mark },
 				{ "vatNumber", rp.VatNumber },
 				{ "issuervat", rp.IssuerVat },
@@ -344,7 +344,7 @@ namespace com.bratanix {
 				{ "nextRowKey", rp.NextRowKey },
 			};
 			// Null and blank values are not sent.
-			foreach (var pair in ds)
+			foreach (var pair in parameters)
 				if (pair.Value != null)
 					AddNameValue(queryString, pair.Key, pair.Value);
 		}
